@@ -6,7 +6,6 @@ using System.IO.Ports;
 using PrireTia.Common;
 using System.IO;
 using PrireTia.WebClient;
-using PrireTia.Common.FormatPrint;
 
 namespace PrireTia.CHDU
 {
@@ -259,13 +258,13 @@ namespace PrireTia.CHDU
         /// </summary>
         private void CheckSerialNumber()
         {
-            if (String.IsNullOrEmpty(PrireTia.Properties.Settings.Default.CHDUID))
+            if (String.IsNullOrEmpty(global::PrireTia.Properties.Settings.Default.CHDUID))
             {
-                PrireTia.Properties.Settings.Default.CHDUID = GetSerialNumber();
-                PrireTia.Properties.Settings.Default.Save();
+                global::PrireTia.Properties.Settings.Default.CHDUID = GetSerialNumber();
+                global::PrireTia.Properties.Settings.Default.Save();
             }
 
-            if (PrireTia.Properties.Settings.Default.CHDUID != GetSerialNumber())
+            if (global::PrireTia.Properties.Settings.Default.CHDUID != GetSerialNumber())
             {
                 throw new PrireTiaException(4012, "Bolo vymenené CHDU, alebo CHDU nekomunikuje správne");
             }

@@ -6,7 +6,7 @@ namespace PrireTia.CHDU {
 	using System.Linq;
 	using System.Text;
 	using System.Xml.XPath;
-	using PrireTia;
+	using global::PrireTia;
 
 	/// <summary>
 	/// Provides a strongly-typed class for accessing the CHDU specific configuration items.

@@ -12,15 +12,15 @@ namespace PrireTia.CHDU
         {
             // Types listed here are treated as print output; a new print type must be added to
             // keep this check correct.
-            return (value == EMessageType.PrintMessage ||
-                    value == EMessageType.AdjustMoneyPrintMessage ||
-                    value == EMessageType.GameOverPrintMessage ||
-                    value == EMessageType.LastTicketMessage ||
-                    value == EMessageType.OpenDayPrintMessage ||
-                    value == EMessageType.CloseDayPrintMessage ||
-                    value == EMessageType.RefundMoneyPrintMessage ||
-                    value == EMessageType.TestMessage ||
-                    value == EMessageType.XReportMessage);
+            return (value == EMessageType.PrintTreasuryDocument ||
+                    value == EMessageType.PrintPaymentOfInvoices ||
+                    value == EMessageType.PrintDeposit ||
+                    value == EMessageType.PrintWithdrawalCash ||
+                    value == EMessageType.PrintParagon ||
+                    value == EMessageType.CopyDocument ||
+                    value == EMessageType.PrintText ||
+                    value == EMessageType.PrintFinancialStatement ||
+                    value == EMessageType.PrintUnsendMessage);
         }
     }
 }

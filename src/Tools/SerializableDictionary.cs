@@ -47,7 +47,7 @@ namespace PrireTia.Tools
 
 namespace PrireTia
 {
-    public class PrintParams : PrireTia.Tools.SerializableDictionary
+    public class PrintParams : global::PrireTia.Tools.SerializableDictionary
     {
     }
 }

@@ -363,13 +363,11 @@ namespace PrireTia.WebClient
                                             locationOther = r.Value;
                                             break;
                                         case "PKP":
-                                            // MoveToContent does not leave a start tag, so this
-                                            // reads the element's own Value.
-                                            r.MoveToContent();
+                                            r.Read(); // the code is the element's text
                                             pkp = r.Value;
                                             break;
                                         case "OKP":
-                                            r.MoveToContent();
+                                            r.Read();
                                             okp = r.Value;
                                             break;
                                     }

@@ -115,7 +115,7 @@ namespace PrireTia.WebClient
         public static PrireTiaKeyStore LoadFromXml(string xmlData, string password)
         {
             PrireTiaKeyStore keyStore = null;
-            XmlSerializer serializer = new XmlSerializer(typeof(PrireTiaKeyStore));
+            System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(PrireTiaKeyStore));
             using (StringReader reader = new StringReader(xmlData))
             {
                 try

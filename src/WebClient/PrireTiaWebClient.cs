@@ -42,9 +42,9 @@ namespace PrireTia.WebClient
                 // neither is positive, the HttpWebRequest default applies.
                 EKasaRequest.Timeout = timeout;
             }
-            else if (Settings.FsServiceTimeout > 0)
+            else if (PrireTia.Settings.FsServiceTimeout > 0)
             {
-                EKasaRequest.Timeout = Settings.FsServiceTimeout;
+                EKasaRequest.Timeout = PrireTia.Settings.FsServiceTimeout;
             }
 
             //For Debugging/profiling
@@ -131,7 +131,7 @@ namespace PrireTia.WebClient
                 webClientResponse.RequestMessage = messageCreator.body;
 
                 // Checked after the XML is built, so an unset mode fails here with error 1005.
-                if (mode == PrireTiaWebClientSendMode.Unset)
+                if (mode == PrireTiaWebClientSendMode.NotSet)
                 {
                     throw new Exception("PrireTiaWebClientSendMode not set");
                 }

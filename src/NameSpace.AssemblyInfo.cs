@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 [assembly: AssemblyDescription("Driver pre prácu s daňovými tlačiarňami CHDU pre elektronickú registračnú pokladňu(ERP) pre slovenské daňové doklady: pokladničný blok, dobropis, úpis, výber na úhradu , výplata,...")]
 
 [assembly: AssemblyVersion("2.0.0.0")]
+[assembly: InternalsVisibleTo("PrireTia.Tests")]
 
 namespace PrireTia
 {

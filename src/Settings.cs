@@ -21,6 +21,10 @@ namespace PrireTia
         public string PrintTemplatesPath{ get; set; }
         public string ChduConfigFile    { get; set; }
         public int FsServiceTimeout    { get; set; }
+        /// <summary>
+        /// Address of the eKasa service; when empty, the address for the send mode is used.
+        /// </summary>
+        public string FsServiceUrl      { get; set; }
         public string OutputhReportPath { get; set; }
         public bool Vynimka48{ get; set; }
     }

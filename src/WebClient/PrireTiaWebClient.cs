@@ -141,6 +141,10 @@ namespace PrireTia.WebClient
                 {
                     url = "https://iekasa.financnasprava.sk/mdu/soap/services/v2";
                 }
+                if (!String.IsNullOrEmpty(PrireTia.Settings.FsServiceUrl))
+                {
+                    url = PrireTia.Settings.FsServiceUrl;
+                }
                 EKasaSoapResponse soapResp = sendSoapData(url, xmlMessage, timeout);
 
                 if (!String.IsNullOrEmpty(soapResp.ResponseData))

@@ -1,0 +1,29 @@
+/* Part of the CHDU device stand-in: a pseudo-terminal has no modem lines, so Mono's SerialPort
+ * fails when it reads or sets them. Preloaded into the driver's process, this answers
+ * TIOCMGET, TIOCMSET, TIOCMBIS and TIOCMBIC with success (no lines set) where the real call
+ * fails with ENOTTY. Build: gcc -shared -fPIC -o libptymodem.so ptymodem.c -ldl */
+#define _GNU_SOURCE
+#include <dlfcn.h>
+#include <errno.h>
+#include <stdarg.h>
+#include <sys/ioctl.h>
+
+int ioctl(int fd, unsigned long request, ...)
+{
+    static int (*real_ioctl)(int, unsigned long, void *);
+    va_list args;
+    va_start(args, request);
+    void *arg = va_arg(args, void *);
+    va_end(args);
+    if (!real_ioctl)
+        real_ioctl = (int (*)(int, unsigned long, void *))dlsym(RTLD_NEXT, "ioctl");
+    int result = real_ioctl(fd, request, arg);
+    if (result == -1 && errno == ENOTTY &&
+        (request == TIOCMGET || request == TIOCMSET || request == TIOCMBIS || request == TIOCMBIC)) {
+        if (request == TIOCMGET)
+            *(int *)arg = 0;
+        errno = 0;
+        return 0;
+    }
+    return result;
+}

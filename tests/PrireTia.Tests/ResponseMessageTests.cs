@@ -1,0 +1,35 @@
+using System.IO;
+using System.Net;
+using System.Text;
+using PrireTia.WebClient;
+using Xunit;
+
+namespace PrireTia.Tests
+{
+    public class ResponseMessageTests
+    {
+        [Fact]
+        public void SignatureOfTheServiceAnswerIsChecked()
+        {
+            using (StandIns s = new StandIns())
+            {
+                DataMessage receipt = new DataMessage(File.ReadAllText(TestData.Example("receipt_PD.xml")));
+                receipt.SetIdentityData(new IdentityData(File.ReadAllText(TestData.Example("identity.xml"))));
+                receipt.receiptNumber = "1";
+                MessageCreator creator = new MessageCreator();
+                creator.setKeyStore(PrireTiaKeyStore.LoadFromXmlFile(TestData.Example("auth.xml"), StandIns.Password));
+                string answer;
+                using (System.Net.WebClient web = new System.Net.WebClient { Encoding = Encoding.UTF8 })
+                {
+                    web.Headers[HttpRequestHeader.ContentType] = "application/soap+xml; charset=utf-8";
+                    answer = web.UploadString("http://127.0.0.1:" + s.Port + "/", creator.createXml(receipt));
+                }
+
+                ResponseMessage response = new ResponseMessage(answer);
+                Assert.StartsWith("O-", response.getReceiptId());
+                Assert.True(response.Validate());
+                Assert.False(new ResponseMessage(answer.Replace(response.getReceiptId(), "O-0000")).Validate());
+            }
+        }
+    }
+}

@@ -120,7 +120,7 @@ namespace PrireTia.Print
                                     printSettings.NodeDefs[xr.Name].PrintEnd(ms);
                                 }
                             }
-                            else if (xr.NodeType == XmlNodeType.Whitespace)
+                            else if (xr.NodeType == XmlNodeType.Whitespace && (!ignoring))
                             {
                                 byte[] data = printSettings.Encoding.GetBytes(xr.Value);
                                 ms.Write(data, 0, data.Length);

@@ -155,6 +155,9 @@ namespace PrireTia.Tests
                 Assert.Contains("OFF-LINE DOKLAD", first.HTML);
                 Assert.Equal(1002, s.SendFile("receipt_VK.xml").ErrorCode);
                 Assert.Equal(2, s.Driver.GetCHDUState().FailCounts);
+                s.Driver.PrintCopy(1, DateTime.Now.Year, DateTime.Now.Month);
+                Assert.Contains("OFF-LINE DOKLAD - KÓPIA", s.Printed);
+                Assert.Contains(first.QRCode, s.Printed);
 
                 s.StartService();
                 long newest = s.Driver.GetChduMessages(new ChduFilterMessages { MessageType = EMessageType.LoginDocumentFail }).Last().StartBlockID;

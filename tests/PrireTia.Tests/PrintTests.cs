@@ -17,12 +17,22 @@ namespace PrireTia.Tests
             return print;
         }
 
+        private static IdentityData Identity()
+        {
+            return new IdentityData(File.ReadAllText(TestData.Example("identity.xml")));
+        }
+
+        private static DataMessage Receipt(string name)
+        {
+            return new DataMessage(File.ReadAllText(TestData.Example(name)));
+        }
+
         [Fact]
         public void ReceiptPrintsToHtmlAndPrinterBytes()
         {
             PrireTiaPrint print = LoadPrint();
-            IdentityData identity = new IdentityData(File.ReadAllText(TestData.Example("identity.xml")));
-            DataMessage receipt = new DataMessage(File.ReadAllText(TestData.Example("receipt_PD.xml")));
+            IdentityData identity = Identity();
+            DataMessage receipt = Receipt("receipt_PD.xml");
             receipt.receiptNumber = "7";
             receipt.receiptId = "O-TEST";
 
@@ -37,6 +47,7 @@ namespace PrireTia.Tests
 
             byte[] bytes = Html2Printer.GeneratePrintOutput(html, print.Definitions.Settings);
             string text = Encoding.GetEncoding("windows-1250").GetString(bytes);
+            Assert.StartsWith("\n\n\u001ba\u0001\u001bE\u0001Pekáreň", text);
             Assert.Contains("Rožok", text);
             Assert.Contains("\u001bE\u0001SPOLU EUR", text);
             Assert.Contains("\u001d(k\u0009\u00001P0O-TEST", text);
@@ -47,13 +58,13 @@ namespace PrireTia.Tests
         public void InvalidDocumentIsMarkedAndOfflineHeaderShown()
         {
             PrireTiaPrint print = LoadPrint();
-            IdentityData identity = new IdentityData(File.ReadAllText(TestData.Example("identity.xml")));
-            DataMessage nd = new DataMessage(File.ReadAllText(TestData.Example("receipt_ND.xml")));
+            IdentityData identity = Identity();
+            DataMessage nd = Receipt("receipt_ND.xml");
             string html = print.GenerateHTML(nd, print.Definitions.Settings, identity, false, false);
             Assert.Contains("NEPLATNÝ DOKLAD", html);
             Assert.Contains("---------- NEPLATNÝ DOKLAD ---------------", html);
 
-            DataMessage paragon = new DataMessage(File.ReadAllText(TestData.Example("receipt_PD_paragon.xml")));
+            DataMessage paragon = Receipt("receipt_PD_paragon.xml");
             html = print.GenerateHTML(paragon, print.Definitions.Settings, identity, true, false);
             Assert.Contains("OFF-LINE DOKLAD - KÓPIA", html);
             Assert.Contains("Paragón číslo: 17", html);
@@ -71,8 +82,8 @@ namespace PrireTia.Tests
         public void TemplateErrorsCarryTheirCodes()
         {
             PrireTiaPrint print = LoadPrint();
-            IdentityData identity = new IdentityData(File.ReadAllText(TestData.Example("identity.xml")));
-            DataMessage receipt = new DataMessage(File.ReadAllText(TestData.Example("receipt_PD.xml")));
+            IdentityData identity = Identity();
+            DataMessage receipt = Receipt("receipt_PD.xml");
             receipt.receiptType = "XX";
             Assert.Equal(2001, Assert.Throws<PrireTiaException>(() => print.GenerateHTML(receipt, print.Definitions.Settings, identity, false, false)).ErrorCode);
             Assert.Equal(2002, Assert.Throws<PrireTiaException>(() => print.Definitions.GetUnsentDefinition("XX")).ErrorCode);

@@ -25,7 +25,8 @@ internal static class Example
             ChduConfigFile = configFile,
             KeyStorePassword = KeyStorePassword,
             PrintTemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "PrintDefinitions"),
-            FsServiceUrl = args[1]
+            FsServiceUrl = args[1],
+            FsServiceTimeout = 10000
         };
         PrireTia.PrireTia driver = new PrireTia.PrireTia();
         PrireTiaInitResult init = driver.Initialize(settings);

@@ -79,7 +79,8 @@ namespace PrireTia.Tests
                 ChduConfigFile = configPath,
                 KeyStorePassword = Password,
                 PrintTemplatesPath = TestData.Templates,
-                FsServiceUrl = "http://127.0.0.1:" + Port + "/"
+                FsServiceUrl = "http://127.0.0.1:" + Port + "/",
+                FsServiceTimeout = 10000
             });
         }
 

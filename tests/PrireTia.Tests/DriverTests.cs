@@ -223,13 +223,15 @@ namespace PrireTia.Tests
             using (StandIns s = new StandIns())
             {
                 s.Setup();
-                string receiptId = s.SendFile("receipt_PD.xml", PrireTiaPrintOptions.No).ReceiptId;
+                string receipt = File.ReadAllText(TestData.Example("receipt_PD.xml")).Replace("VatRate=\"10\"/>", "VatRate=\"10\"><ItemPrintParams ItemType=\"VP\"/></Item>");
+                string receiptId = s.Send(receipt, PrireTiaPrintOptions.No).ReceiptId;
                 s.SendFile("receipt_VK.xml", PrireTiaPrintOptions.No);
                 long block = s.Driver.GetChduMessages(new ChduFilterMessages { MessageType = EMessageType.LoginDocumentSuccess })[0].StartBlockID;
 
                 s.Driver.PrintCopy(block);
                 Assert.Contains("POKLADNIČNÝ DOKLAD - KÓPIA", s.Printed);
                 Assert.Contains(receiptId, s.Printed);
+                Assert.Contains("Rožok                      6      0.66 10%\n  Poukaz: \n", s.Printed);
 
                 s.Driver.PrintCopy(2, DateTime.Now.Year, DateTime.Now.Month);
                 Assert.Contains("VKLAD - KÓPIA", s.Printed);

@@ -18,8 +18,8 @@ namespace PrireTia.Print
     {
         private static readonly Regex ParamRegex = new Regex(@"\{([A-Za-z_][A-Za-z0-9_]*)(?:,(-?\d+))?(?::([^}]*))?\}");
 
-        protected string Content;
-        protected PrintSectionHideMode Hide;
+        private readonly string Content;
+        private readonly PrintSectionHideMode Hide;
 
         /// <summary>
         /// Reads the element the reader stands on and leaves the reader after it.

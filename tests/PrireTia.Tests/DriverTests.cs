@@ -183,11 +183,14 @@ namespace PrireTia.Tests
                 s.Setup();
                 s.SendFile("receipt_PD.xml", PrireTiaPrintOptions.No);
                 s.SendFile("receipt_VY.xml", PrireTiaPrintOptions.No);
+                s.Driver.SendLocation(new PrireTiaSendRequest { DataXml = "<Location><Other>Stánok pri vchode</Other></Location>" });
                 s.Driver.PrintUnsent();
                 string printed = s.Printed;
                 Assert.Contains("NEODOSLANÉ DOKLADY", printed);
                 Assert.Matches(@"\s1 \d\d\.\d\d\.\d{4} [\d:]{8}\s+PD\s+3\.66", printed);
                 Assert.Matches(@"\s2 \d\d\.\d\d\.\d{4} [\d:]{8}\s+VY\s+20\.00", printed);
+                Assert.Contains("\n                          HP  Stánok pri vchode", printed);
+                Assert.DoesNotContain("01.01.0001", printed);
                 Assert.Single(s.Driver.GetChduMessages(new ChduFilterMessages { MessageType = EMessageType.PrintUnsendMessage }));
             }
         }

@@ -248,11 +248,11 @@ namespace PrireTia
         public PrireTiaSendResult SendLocation(PrireTiaSendRequest receiptData)
         {
             receiptData.Print = PrireTiaPrintOptions.No;
-            return sendAndLogData(receiptData, null, false, Settings.FsServiceTimeout);
+            return sendAndLogData(receiptData, null, false, Settings?.FsServiceTimeout ?? 0);
         }
         public PrireTiaSendResult SendReceipt(PrireTiaSendRequest receiptData)
         {
-            return sendAndLogData(receiptData, null, false, Settings.FsServiceTimeout);
+            return sendAndLogData(receiptData, null, false, Settings?.FsServiceTimeout ?? 0);
         }
 
         public PrireTiaSendResult PrintPlainText(string textToPrinter)
@@ -467,20 +467,20 @@ namespace PrireTia
                     {
                         dataMessage.setTaxBaseBasic("0.00");
                         dataMessage.setBasicVatAmount("0.00");
-                        dataMessage.setAmount((double.Parse(dataMessage.getAmount(), formatProvider) - (vouchersVatRate[20] + invoicesVatRate[20])).ToString("N2"));
+                        dataMessage.setAmount((double.Parse(dataMessage.getAmount(), formatProvider) - (vouchersVatRate[20] + invoicesVatRate[20])).ToString("N2", formatProvider));
                         remainVoucherAmount += vouchersVatRate[20] + invoicesVatRate[20];
                     }
                     if (invoicesVatRate.ContainsKey(10) && vouchersVatRate[10] + invoicesVatRate[10] < 0)
                     {
                         dataMessage.setTaxBaseReduced("0.00");
                         dataMessage.setReducedVatAmount("0.00");
-                        dataMessage.setAmount((double.Parse(dataMessage.getAmount(), formatProvider) - (vouchersVatRate[10] + invoicesVatRate[10])).ToString("N2"));
+                        dataMessage.setAmount((double.Parse(dataMessage.getAmount(), formatProvider) - (vouchersVatRate[10] + invoicesVatRate[10])).ToString("N2", formatProvider));
                         remainVoucherAmount += vouchersVatRate[10] + invoicesVatRate[10];
                     }
                     if (invoicesVatRate.ContainsKey(0) && vouchersVatRate[0] + invoicesVatRate[0] < 0)
                     {
                         dataMessage.setTaxFreeAmount("0.00");
-                        dataMessage.setAmount((double.Parse(dataMessage.getAmount(), formatProvider) - (vouchersVatRate[0] + invoicesVatRate[0])).ToString("N2"));
+                        dataMessage.setAmount((double.Parse(dataMessage.getAmount(), formatProvider) - (vouchersVatRate[0] + invoicesVatRate[0])).ToString("N2", formatProvider));
                         remainVoucherAmount += vouchersVatRate[0] + invoicesVatRate[0];
                     }
                     // The overflow totals are negative, so flipping the sign yields the unused
@@ -489,7 +489,7 @@ namespace PrireTia
                     remainVoucherAmount *= -1;
                     if (remainVoucherAmount > 0)
                     {
-                        dataMessage.setVoucherLeft(remainVoucherAmount.ToString("N2"));
+                        dataMessage.setVoucherLeft(remainVoucherAmount.ToString("N2", formatProvider));
                     }
                 }
                 if (dataMessage.getReceiptType() == "UF" && string.IsNullOrEmpty(dataMessage.getInvoiceNumber()))

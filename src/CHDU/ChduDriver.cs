@@ -168,8 +168,14 @@ namespace PrireTia.CHDU
         {
             if (IsConnected)
             {
-                CheckLastBlock();
-                _port.Close();
+                try
+                {
+                    CheckLastBlock();
+                }
+                finally
+                {
+                    _port.Close();
+                }
             }
         }
 
@@ -205,13 +211,13 @@ namespace PrireTia.CHDU
             state.OldestUnsendDate = StoredInfo.OldestFailBlock;
             //kontrolujeme startovaciu sekvenciu
             if (StoredInfo.StartChduID == -1)
-                throw new PrireTiaException(4011, "Nesprávna inicializácia CHDU");
+                throw new PrireTiaException(4015, "Nesprávna inicializácia CHDU");
             //kontrolujeme autentifikacne
             if (StoredInfo.AutentificationID == -1)
-                throw new PrireTiaException(4012, "Nenahrané autentifikačné údaje");
+                throw new PrireTiaException(4017, "Nenahrané autentifikačné údaje");
             //kontrolujeme identifikacne
             if (StoredInfo.IdentificationID == -1)
-                throw new PrireTiaException(4013, "Nenahrané identifikačné údaje");
+                throw new PrireTiaException(4016, "Nenahrané identifikačné údaje");
             // overime zablokovanost
             CheckLock();
             // overime serove cislo
@@ -278,7 +284,9 @@ namespace PrireTia.CHDU
         private void CheckLastBlock()
         {
             long lastBlockIdx = GetUsedBlockCount() - 1;
-            
+            if (lastBlockIdx < 0)
+                return;
+
             ChduBlockIndex blockIndex = ReadBlockIndex(lastBlockIdx);
             if (!blockIndex.IsStampMessage)
             {
@@ -1103,12 +1111,9 @@ namespace PrireTia.CHDU
                         StoredInfo.LastFailBlock = stamp.LastFailBlock;
                         StoredInfo.OldestFailBlock = stamp.OldestFailBlock;
 
-                        // These three values are taken from message.Stamp, not from the local
-                        // stamp. A document message therefore has to arrive with a stamp already
-                        // set, or this line dereferences null.
-                        StoredInfo.LastReceiptNumber = message.Stamp.LastReceiptNumber;
-                        StoredInfo.LastReceiptDate = message.Stamp.LastReceiptDate;
-                        StoredInfo.LastOfflineNumber = message.Stamp.LastOfflineNumber;
+                        StoredInfo.LastReceiptNumber = stamp.LastReceiptNumber;
+                        StoredInfo.LastReceiptDate = stamp.LastReceiptDate;
+                        StoredInfo.LastOfflineNumber = stamp.LastOfflineNumber;
                         break;
                 }
             }
@@ -1354,8 +1359,7 @@ namespace PrireTia.CHDU
                                 {
                                     if (formated)
                                         sw.WriteLine("Poškodená správa");
-                                    else
-                                        textBrokenMessageDone = true;
+                                    textBrokenMessageDone = true;
                                 }
 
                                 sw.WriteLine(String.Format("#{0}.***({1})***DOC_ID=***DT=", actind, (int)block.BlockIndex.MessageType));

@@ -115,9 +115,9 @@ namespace PrireTia.CHDU
         {
             string ret = string.Empty;
 
-            // A missing node, bad XPath or unloaded file all return an empty string. InnerXml is
-            // returned, so escaped characters stay escaped.
-            try { ret = Config.SelectSingleNode(key).InnerXml; }
+            // A missing node, bad XPath or unloaded file all return an empty string. The text is
+            // returned as SetValue stored it.
+            try { ret = Config.SelectSingleNode(key).InnerText; }
             catch (Exception) { }
 
             return ret;
@@ -221,12 +221,14 @@ namespace PrireTia.CHDU
                 }
                 else
                 {
-                    // A key without "/" always appends a new child of the root, even when one with
-                    // that name exists, so repeated calls create duplicates.
-                    XmlNode domNodeKey = Config.CreateNode(XmlNodeType.Element, key, string.Empty);
+                    // A key without "/" is a child of the root; it is created only when missing.
+                    XmlNode domNodeKey = Config.DocumentElement.SelectSingleNode(key);
+                    if (domNodeKey == null)
+                    {
+                        domNodeKey = Config.CreateNode(XmlNodeType.Element, key, string.Empty);
+                        Config.DocumentElement.AppendChild(domNodeKey);
+                    }
                     domNodeKey.InnerText = value;
-
-                    Config.DocumentElement.AppendChild(domNodeKey);
 
                     isChanged = true;
                 }

@@ -83,11 +83,11 @@ namespace PrireTia.CHDU {
 			if (startPercent) {
 				compareText = compareText.Substring(1);
 			}
-			if (endPercent) {
+			if (endPercent && compareText.Length > 0) {
 				compareText = compareText.Substring(0, compareText.Length - 1);
 			}
 			if (startPercent && endPercent) {
-				return input.Contains(compareText);
+				return input.IndexOf(compareText, comparisonType) >= 0;
 			} else if (startPercent) {
 				return input.EndsWith(compareText, comparisonType);
 			} else if (endPercent) {

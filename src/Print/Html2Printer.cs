@@ -145,7 +145,7 @@ namespace PrireTia.Print
         public static void printQRcode(MemoryStream ms, string qrdata, System.Text.Encoding encoding, int dotsize)
         {
             // Len prejaky hard kod.QR kód je na tlačiarni, jej veľkosť je darmo
-            int len = qrdata.Length + 3;
+            int len = encoding.GetByteCount(qrdata) + 3;
             byte pL = (byte)(len % 256);
             byte pH = (byte)(len / 256);
 
@@ -165,8 +165,6 @@ namespace PrireTia.Print
             ms.Write(sizedata, 0, sizedata.Length);
             ms.Write(correctiondata, 0, correctiondata.Length);
             ms.Write(setdata, 0, setdata.Length);
-            // The length is taken from the character count, so it matches the encoded bytes only
-            // for single-byte encodings.
             byte[] qrdata_b = encoding.GetBytes(qrdata);
             ms.Write(qrdata_b, 0, qrdata_b.Length);
             ms.Write(printdata, 0, printdata.Length);

@@ -165,21 +165,20 @@ namespace PrireTia.Print
             if (jeNeplatnyDoklad)
             {
                 // Centres the 17-character " NEPLATNÝ DOKLAD " in dashes. With LineLength 42,
-                // halfWidth is 12, PadLeft to 27 adds 10 dashes, and PadRight fills to 42.
-                int halfWidth = (Definitions.Settings.LineLength - 17) / 2;
-                // This mutates the shared Definitions.Settings, so the text persists for later
-                // receipts.
-                Definitions.Settings.NeplatnyDokladText = " NEPLATNÝ DOKLAD ".PadLeft(halfWidth + 15, '-').PadRight(Definitions.Settings.LineLength, '-');
+                // halfWidth is 12, PadLeft to 29 adds 12 dashes, and PadRight fills to 42.
+                int halfWidth = (printSettings.LineLength - 17) / 2;
+                // This mutates the given printSettings, so the text persists for later receipts.
+                printSettings.NeplatnyDokladText = " NEPLATNÝ DOKLAD ".PadLeft(halfWidth + 17, '-').PadRight(printSettings.LineLength, '-');
             }
             // -- Zlož všetko dokopy ---------------------------
             if (pd.BeforeHeader != null)
             {
-                sb.Append(pd.BeforeHeader.GetContent(pd, dataMessage, null, id, Definitions.Settings, kopia, jeNeplatnyDoklad));
+                sb.Append(pd.BeforeHeader.GetContent(pd, dataMessage, null, id, printSettings, kopia, jeNeplatnyDoklad));
             }
-            sb.Append(pd.Header.GetContent(pd, dataMessage, null, id, Definitions.Settings, kopia, jeNeplatnyDoklad));
+            sb.Append(pd.Header.GetContent(pd, dataMessage, null, id, printSettings, kopia, jeNeplatnyDoklad));
             if (pd.AfterHeader != null)
             {
-                sb.Append(pd.AfterHeader.GetContent(pd, dataMessage, null, id, Definitions.Settings, kopia, jeNeplatnyDoklad));
+                sb.Append(pd.AfterHeader.GetContent(pd, dataMessage, null, id, printSettings, kopia, jeNeplatnyDoklad));
             }
             String printItemType = null;
             for (var i = 0; i != dataMessage.items.Count; i++)
@@ -196,21 +195,21 @@ namespace PrireTia.Print
                 {
                     throw new PrireTiaException(2003, "Neexistuje tlačová definícia riadku typu " + printItemType);
                 }
-                sb.Append(pd.Items[printItemType].GetContent(pd, dataMessage, dataMessage.items[i], id, Definitions.Settings, kopia, jeNeplatnyDoklad));
+                sb.Append(pd.Items[printItemType].GetContent(pd, dataMessage, dataMessage.items[i], id, printSettings, kopia, jeNeplatnyDoklad));
                 // Na konci kazdej tretej polozky vloz "---NEPLATNÝ DOKLAD---"
                 if (jeNeplatnyDoklad && i % 3 == 2)
                 {
-                    sb.Append(Definitions.Settings.NeplatnyDokladText + "\r\n");
+                    sb.Append(printSettings.NeplatnyDokladText + "\r\n");
                 }
             }
             if (pd.BeforeFooter != null)
             {
-                sb.Append(pd.BeforeFooter.GetContent(pd, dataMessage, null, id, Definitions.Settings, kopia, jeNeplatnyDoklad));
+                sb.Append(pd.BeforeFooter.GetContent(pd, dataMessage, null, id, printSettings, kopia, jeNeplatnyDoklad));
             }
-            sb.Append(pd.Footer.GetContent(pd, dataMessage, null, id, Definitions.Settings, kopia, jeNeplatnyDoklad));
+            sb.Append(pd.Footer.GetContent(pd, dataMessage, null, id, printSettings, kopia, jeNeplatnyDoklad));
             if (pd.AfterFooter != null)
             {
-                sb.Append(pd.AfterFooter.GetContent(pd, dataMessage, null, id, Definitions.Settings, kopia, jeNeplatnyDoklad));
+                sb.Append(pd.AfterFooter.GetContent(pd, dataMessage, null, id, printSettings, kopia, jeNeplatnyDoklad));
             }
 
             sb.Append("</div>");  // Koniec div

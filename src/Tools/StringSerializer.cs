@@ -46,11 +46,10 @@ namespace PrireTia.Tools
                     serializer.Serialize(xml, o);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                // On failure the exception message is returned in place of XML, so callers cannot
-                // tell the two apart by type.
-                return ex.Message;
+                // A failure reaches the caller, so no error text is taken for XML.
+                throw;
             }
             finally
             {

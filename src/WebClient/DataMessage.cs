@@ -199,8 +199,8 @@ namespace PrireTia.WebClient
 
         public bool PlatcaDPH 
         {
-            // True when icDph is empty, the opposite sense of IdentityData.JePlatca.
-            get { return string.IsNullOrEmpty(icDph); }
+            // True when icDph is set, the same sense as IdentityData.JePlatca.
+            get { return !string.IsNullOrEmpty(icDph); }
         }
 
         /// <summary>

@@ -118,40 +118,40 @@ namespace PrireTia.WebClient
                                 switch (r.LocalName)
                                 {
                                     case "Dic":
-                                        // Steps to the text node; an empty element gives the value
-                                        // of the next node instead.
-                                        r.Read();
+                                        // Steps to the text node; an empty element keeps its own
+                                        // empty value, so the next node is not consumed.
+                                        if (!r.IsEmptyElement) r.Read();
                                         dic = r.Value;
                                         break;
                                     case "Ico":
-                                        r.Read();
+                                        if (!r.IsEmptyElement) r.Read();
                                         ico = r.Value;
                                         break;
                                     case "IcDph":
-                                        r.Read();
+                                        if (!r.IsEmptyElement) r.Read();
                                         icDph = r.Value;
                                         break;
                                     case "OrganizationUnit":
                                         isInOrganizationUnit = true;
                                         break;
                                     case "CorporateBodyFullName":
-                                        r.Read();
+                                        if (!r.IsEmptyElement) r.Read();
                                         corporateBodyFullName = r.Value;
                                         break;
                                     case "OrganizationUnitName":
-                                        r.Read();
+                                        if (!r.IsEmptyElement) r.Read();
                                         organizationUnitName = r.Value;
                                         break;
                                     case "CashRegisterCode":
-                                        r.Read();
+                                        if (!r.IsEmptyElement) r.Read();
                                         this.cashRegisterCode = r.Value;
                                         break;
                                     case "CashRegisterType":
-                                        r.Read();
+                                        if (!r.IsEmptyElement) r.Read();
                                         cashRegisterType = r.Value;
                                         break;
                                     case "PropertyRegistrationNumber":
-                                        r.Read();
+                                        if (!r.IsEmptyElement) r.Read();
                                         if (isInOrganizationUnit)
                                         {
                                             organizationUnitPropertyRegistrationNumber = r.Value;
@@ -162,7 +162,7 @@ namespace PrireTia.WebClient
                                         }
                                         break;
                                     case "Country":
-                                        r.Read();
+                                        if (!r.IsEmptyElement) r.Read();
                                         if (isInOrganizationUnit)
                                         {
                                             organizationUnitCountry = r.Value;
@@ -173,7 +173,7 @@ namespace PrireTia.WebClient
                                         }
                                         break;
                                     case "Municipality":
-                                        r.Read();
+                                        if (!r.IsEmptyElement) r.Read();
                                         if (isInOrganizationUnit)
                                         {
                                             organizationUnitMunicipality = r.Value;
@@ -184,7 +184,7 @@ namespace PrireTia.WebClient
                                         }
                                         break;
                                     case "StreetName":
-                                        r.Read();
+                                        if (!r.IsEmptyElement) r.Read();
                                         if (isInOrganizationUnit)
                                         {
                                             organizationUnitStreetName = r.Value;
@@ -195,7 +195,7 @@ namespace PrireTia.WebClient
                                         }
                                         break;
                                     case "BuildingNumber":
-                                        r.Read();
+                                        if (!r.IsEmptyElement) r.Read();
                                         if (isInOrganizationUnit)
                                         {
                                             organizationUnitBuildingNumber = r.Value;
@@ -206,7 +206,7 @@ namespace PrireTia.WebClient
                                         }
                                         break;
                                     case "PostalCode":
-                                        r.Read();
+                                        if (!r.IsEmptyElement) r.Read();
                                         if (isInOrganizationUnit)
                                         {
                                             organizationUnitPostalCode = r.Value;
@@ -282,7 +282,7 @@ namespace PrireTia.WebClient
                 case "DEBUG":
                     // Both flags are always true or false together in pairs, so the output is one
                     // VAT status followed by one register type.
-                    return (JePlatca ? "PLATCA DPH" : String.Empty)
+                    return (JePlatca ? "PLATCA DPH " : String.Empty)
                         + (JeNeplatca ? "NEPLATCA DPH " : String.Empty)
                         + (JeMobilna ? "MOBILNA" : String.Empty)
                         + (JeStacionarna ? "STACIONARNA" : String.Empty);

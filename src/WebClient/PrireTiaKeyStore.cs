@@ -86,8 +86,13 @@ namespace PrireTia.WebClient
             try
             {
                 // 12 is the length of " POKLADNICA "; the code runs up to the next comma or to the
-                // end of the subject.
-                _cashRegisterCode = _x509Cer.SubjectName.Name.Substring(_x509Cer.SubjectName.Name.IndexOf(" POKLADNICA ") + 12);
+                // end of the subject. A subject without the marker throws here.
+                int marker = _x509Cer.SubjectName.Name.IndexOf(" POKLADNICA ");
+                if (marker == -1)
+                {
+                    throw new FormatException("No cash register code in the certificate subject");
+                }
+                _cashRegisterCode = _x509Cer.SubjectName.Name.Substring(marker + 12);
                 int pos = _cashRegisterCode.IndexOf(',');
                 if (pos != -1)
                 {
@@ -96,8 +101,8 @@ namespace PrireTia.WebClient
             }
             catch (Exception)
             {
-                // Reached when the subject has no " POKLADNICA " marker and the substring throws;
-                // the friendly name is used instead.
+                // Reached when the subject has no " POKLADNICA " marker; the friendly name is used
+                // instead.
                 _cashRegisterCode = _x509Cer.FriendlyName;
             }
             _expirationDate = DateTime.Parse(_x509Cer.GetExpirationDateString());

@@ -134,7 +134,8 @@ namespace PrireTia.WebClient
                 SignedXml signedXml = new SignedXml(XDoc);
 
                 signedXml.LoadXml((XmlElement)nodeList[0]);
-                return signedXml.CheckSignature(cert, true);
+                // The certificate must chain to a trusted root, so a self-made one does not pass.
+                return signedXml.CheckSignature(cert, false);
             }
             catch (Exception)
             {
@@ -146,7 +147,8 @@ namespace PrireTia.WebClient
 		{
 			int indexStart = xml.IndexOf("<env:Body");
 			int indexEnd = xml.IndexOf("</env:Body>");
-			body = xml.Substring(indexStart, indexEnd - indexStart + 11);
+			if (indexStart != -1 && indexEnd != -1)
+				body = xml.Substring(indexStart, indexEnd - indexStart + 11);
 		}
 
 

@@ -43,7 +43,11 @@ namespace PrireTia.WebClient
 				writer.Write(">");
 				isClosed = true;
 			}
-			writer.Write(s);
+			writer.Write(s
+					.Replace("&", "&amp;")
+					.Replace("<", "&lt;")
+					.Replace(">", "&gt;")
+			);
 		}
 
 		public void xml(String s)

@@ -30,6 +30,10 @@ namespace PrireTia.Tests
             Assert.Equal(StopBits.Two, reread.GetStopBits());
             Assert.Equal("Fast", reread.GetValues("/EKasaDriver/Chdu/Inicialization/Advanced/Mode").Single().Key);
 
+            reread.SetValue("Note", "a");
+            reread.SetValue("Note", "b");
+            Assert.Equal("b", reread.GetValue("/EKasaDriver/Note"));
+
             reread.Remove("/EKasaDriver/Chdu/Inicialization/Port/Parity");
             Assert.Equal(string.Empty, new ConfigFile(path).GetValue("/EKasaDriver/Chdu/Inicialization/Port/Parity"));
         }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using PrireTia.CHDU;
 using PrireTia.Common;
+using PrireTia.WebClient;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -46,16 +47,9 @@ namespace PrireTia.Tests
         [Fact]
         public void InitializeWarnsWhenTheCertificateExpiresWithin30Days()
         {
-            string folder = TestData.NewFolder();
-            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 10 -subj \"/O=Test/CN=VATSK-1234567890 POKLADNICA 88812345678900001\"", folder);
-            Run("openssl", "pkcs12 -export -in cert.pem -inkey key.pem -out auth.p12 -passout pass:" + StandIns.Password + " -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1", folder);
-            string auth = Path.Combine(folder, "auth.xml");
-            File.WriteAllText(auth, "<AuthData xmlns=\"http://financnasprava.sk/ekasa/udaje/schema/v2\"><KeyStoreType>PKCS12</KeyStoreType><Data>"
-                + Convert.ToBase64String(File.ReadAllBytes(Path.Combine(folder, "auth.p12"))) + "</Data></AuthData>");
-
             using (StandIns s = new StandIns())
             {
-                s.Setup(auth);
+                s.Setup(AuthFile("/O=Test/CN=VATSK-1234567890 POKLADNICA 88812345678900001", 10));
                 PrireTiaInitResult init = s.Initialize();
                 Assert.True(init.OK);
                 Assert.Equal((int)PrireTiaWarningCode.ExpireCertificate, init.WarningCode);
@@ -70,6 +64,7 @@ namespace PrireTia.Tests
             {
                 s.Initialize();
                 s.WriteStartBlock();
+                Assert.Equal(4017, Assert.Throws<PrireTiaException>(() => s.Driver.GetCHDUState()).ErrorCode);
                 Assert.Equal(108, s.Driver.SetIdentityDataFromFile(TestData.Example("identity.xml")).ErrorCode);
                 Assert.Equal(1000, s.Driver.SetAuthDataFromFile(TestData.Example("auth.xml"), "wrong").ErrorCode);
                 s.Driver.SetAuthDataFromFile(TestData.Example("auth.xml"), StandIns.Password);
@@ -83,6 +78,12 @@ namespace PrireTia.Tests
 
                 Assert.True(s.Driver.SetIdentityData(identity).OK);
                 Assert.True(s.Initialize().OK);
+
+                // An empty element does not swallow the cash register code after it.
+                Assert.True(s.Driver.SetIdentityData(identity.Replace("<OrganizationUnitName>Predajňa Centrum</OrganizationUnitName>", "<OrganizationUnitName/>")).OK);
+                // Without the cash register marker in the subject, the certificate's friendly name is the code.
+                PrireTiaKeyStore unmarked = PrireTiaKeyStore.LoadFromXmlFile(AuthFile("/O=Test/CN=VATSK-1234567890 KASA", 100), StandIns.Password);
+                Assert.Equal(unmarked.Certificate.FriendlyName, unmarked.CashRegisterCode);
             }
         }
 
@@ -139,6 +140,11 @@ namespace PrireTia.Tests
                 Assert.Contains("DIČ sa nezhoduje s certifikátom", rejected.ErrorMessage);
                 Assert.Empty(s.Driver.GetChduMessages(new ChduFilterMessages { MessageType = EMessageType.LoginDocumentSuccess }));
                 Assert.Empty(s.Driver.GetChduMessages(new ChduFilterMessages { MessageType = EMessageType.LoginDocumentFail }));
+
+                // A voucher worth more than the goods raises the amount by the overflow, written as the service reads numbers.
+                Assert.Equal(0, s.Send(Receipt("ItemType=\"K\" Name=\"Torta\" Price=\"1200.00\" Quantity=\"1\" VatRate=\"20\"",
+                    "ItemType=\"VP\" Name=\"Poukaz\" Price=\"-1500.00\" Quantity=\"1\" VatRate=\"20\" VoucherNumber=\"1\"").Replace("Amount=\"1.00\"", "Amount=\"1000.00\"")).ErrorCode);
+                Assert.Contains("Amount=\"1300.00\"", s.Driver.GetChduMessages(new ChduFilterMessages { MessageType = EMessageType.LoginDocumentSuccess }).Single().Request);
             }
         }
 
@@ -205,7 +211,7 @@ namespace PrireTia.Tests
                 {
                     File.ReadAllText(TestData.Example("location.xml")),
                     "<Location><Gps AxisX=\"17.1077\" AxisY=\"48.1486\"/></Location>",
-                    "<Location><Other>Trh na námestí, stánok 4</Other></Location>"
+                    "<Location><Other>Trh na námestí, stánok 4 &amp; 5</Other></Location>"
                 };
                 foreach (string location in locations)
                 {
@@ -214,7 +220,7 @@ namespace PrireTia.Tests
                 }
                 List<ChduMessage> stored = s.Driver.GetChduMessages(new ChduFilterMessages { MessageType = EMessageType.LoginLocationSuccess });
                 Assert.Equal(3, stored.Count);
-                Assert.Contains("Trh na námestí, stánok 4", stored[2].Request);
+                Assert.Contains("Trh na námestí, stánok 4 &amp; 5", stored[2].Request);
                 Assert.Equal(string.Empty, s.Printed);
                 Assert.Equal(1001, s.Driver.SendLocation(new PrireTiaSendRequest { DataXml = "<Location><Gps AxisX=\"17.1\"/></Location>" }).ErrorCode);
             }
@@ -280,6 +286,10 @@ namespace PrireTia.Tests
                 Assert.StartsWith("0;00;00;02;03;<CHDU>", File.ReadAllText(Path.Combine(s.Folder, "blocks-Text")));
                 Assert.Contains("Typ správy:(1)-StartCHDU", File.ReadAllText(Path.Combine(s.Folder, "blocks-SepareText")));
                 Assert.Contains("<CHDU>", File.ReadAllText(Path.Combine(s.Folder, "blocks-Bytes")));
+
+                // A message written without a stamp gets one.
+                PrireTia.ChduDriver.WriteMessage(EMessageType.LoginLocationSuccess, "<Location/>", string.Empty, string.Empty, null, false);
+                Assert.Equal(EMessageType.LoginLocationSuccess, s.Driver.GetChduMessages(null).Last().StartBlockIndex.MessageType);
             }
         }
 
@@ -315,6 +325,20 @@ namespace PrireTia.Tests
                 s.WriteStartBlock();
                 Assert.Equal(4012, s.Driver.SetAuthDataFromFile(TestData.Example("auth.xml"), StandIns.Password).ErrorCode);
             }
+        }
+
+        /// <summary>
+        /// An AuthData file with a new self-signed openssl certificate of the given subject.
+        /// </summary>
+        private static string AuthFile(string subject, int days)
+        {
+            string folder = TestData.NewFolder();
+            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days " + days + " -subj \"" + subject + "\"", folder);
+            Run("openssl", "pkcs12 -export -in cert.pem -inkey key.pem -out auth.p12 -passout pass:" + StandIns.Password + " -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1", folder);
+            string auth = Path.Combine(folder, "auth.xml");
+            File.WriteAllText(auth, "<AuthData xmlns=\"http://financnasprava.sk/ekasa/udaje/schema/v2\"><KeyStoreType>PKCS12</KeyStoreType><Data>"
+                + Convert.ToBase64String(File.ReadAllBytes(Path.Combine(folder, "auth.p12"))) + "</Data></AuthData>");
+            return auth;
         }
 
         private static void Run(string fileName, string arguments, string folder)

@@ -62,7 +62,8 @@ namespace PrireTia.Tests
             DataMessage nd = Receipt("receipt_ND.xml");
             string html = print.GenerateHTML(nd, print.Definitions.Settings, identity, false, false);
             Assert.Contains("NEPLATNÝ DOKLAD", html);
-            Assert.Contains("---------- NEPLATNÝ DOKLAD ---------------", html);
+            Assert.Contains("------------ NEPLATNÝ DOKLAD -------------", html);
+            Assert.Equal(html, new PrireTiaPrint().GenerateHTML(Path.Combine(TestData.Templates, "ND.xml"), print.Definitions.Settings, nd, identity, false, false));
 
             DataMessage paragon = Receipt("receipt_PD_paragon.xml");
             html = print.GenerateHTML(paragon, print.Definitions.Settings, identity, true, false);

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using PrireTia.WebClient;
 using Xunit;
@@ -27,8 +28,22 @@ namespace PrireTia.Tests
 
                 ResponseMessage response = new ResponseMessage(answer);
                 Assert.StartsWith("O-", response.getReceiptId());
-                Assert.True(response.Validate());
-                Assert.False(new ResponseMessage(answer.Replace(response.getReceiptId(), "O-0000")).Validate());
+                // The stand-in signs with its own self-made certificate, which passes only once it is trusted.
+                Assert.False(response.Validate());
+                X509Certificate2 service = new X509Certificate2(Path.Combine(TestData.Root, "stubs", "EKasaService", "service.p12"), "stand-in");
+                X509Store store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+                store.Open(OpenFlags.ReadWrite);
+                store.Add(service);
+                try
+                {
+                    Assert.True(response.Validate());
+                    Assert.False(new ResponseMessage(answer.Replace(response.getReceiptId(), "O-0000")).Validate());
+                }
+                finally
+                {
+                    store.Remove(service);
+                    store.Close();
+                }
             }
         }
     }

@@ -48,7 +48,7 @@ namespace PrireTia
         private PrireTiaInitResult initResult = new PrireTiaInitResult
         {
             OK = false,
-            ErrorCode = 100,
+            ErrorCode = (int)PrireTiaErrorCode.Init.NotInitialized,
             Message = "Not initialized"
         };
 
@@ -103,7 +103,7 @@ namespace PrireTia
                         {
                             OK = false,
                             Message = "Nezhoduje sa DIČ v AU a IU",
-                            ErrorCode = 101
+                            ErrorCode = (int)PrireTiaErrorCode.Init.DicMismatch
                         };
                 }
                 if (identityData.getCashRegisterCode() != keyStoreData.CashRegisterCode)
@@ -112,7 +112,7 @@ namespace PrireTia
                     {
                         OK = false,
                         Message = "Nezhoduje sa DKP v AU a IU",
-                        ErrorCode = 102
+                        ErrorCode = (int)PrireTiaErrorCode.Init.DkpMismatch
                     };
                 }
                 if (keyStoreData.ExpirationDate < DateTime.Now)
@@ -121,7 +121,7 @@ namespace PrireTia
                     {
                         OK = false,
                         Message = "Certifikát AU expiroval.",
-                        ErrorCode = 103
+                        ErrorCode = (int)PrireTiaErrorCode.Init.CertExpired
                     };
                 }
                 // The regex is not anchored, so the length check is what ensures the string is
@@ -132,7 +132,7 @@ namespace PrireTia
                     {
                         OK = false,
                         Message = "Chybný formát DIČ.",
-                        ErrorCode = 104
+                        ErrorCode = (int)PrireTiaErrorCode.Init.DicWrongFormat
                     };
                 }
                 if (identityData.getIcDph() != null)
@@ -145,7 +145,7 @@ namespace PrireTia
                         {
                             OK = false,
                             Message = "Chybný formát IČ DPH.",
-                            ErrorCode = 105
+                            ErrorCode = (int)PrireTiaErrorCode.Init.IcDphWrongFormat
                         };
                     }
                 }
@@ -157,7 +157,7 @@ namespace PrireTia
                         {
                             OK = false,
                             Message = "Chybný formát IČO.",
-                            ErrorCode = 106
+                            ErrorCode = (int)PrireTiaErrorCode.Init.IcoWrongFormat
                         };
                     }
                 }
@@ -167,7 +167,7 @@ namespace PrireTia
                     {
                         OK = false,
                         Message = "Chybný formát KP.",
-                        ErrorCode = 107
+                        ErrorCode = (int)PrireTiaErrorCode.Init.DkpWrongFormat
                     };
                 }
                 return new PrireTiaInitResult
@@ -180,7 +180,7 @@ namespace PrireTia
                 return new PrireTiaInitResult
                 {
                     OK = false,
-                    ErrorCode = 999,
+                    ErrorCode = (int)PrireTiaErrorCode.Init.CriticalError,
                     Message = ex.Message
                 };
             }
@@ -236,7 +236,7 @@ namespace PrireTia
             }
             catch (Exception ex)
             {
-                initResult.ErrorCode = 999;
+                initResult.ErrorCode = (int)PrireTiaErrorCode.Init.CriticalError;
                 initResult.Message = ex.Message;
                 initResult.OK = false;
                 return initResult;
@@ -402,7 +402,7 @@ namespace PrireTia
                         {
                             return new PrireTiaSendResult
                             {
-                                ErrorCode = 3004,
+                                ErrorCode = (int)PrireTiaErrorCode.SendReceipt.EmptyVoucherNumber,
                                 ErrorMessage = "Číslo poukazu musí byť zadané !"
                             };
                         }
@@ -440,7 +440,7 @@ namespace PrireTia
                     {
                         return new PrireTiaSendResult
                         {
-                            ErrorCode = 3001,
+                            ErrorCode = (int)PrireTiaErrorCode.SendReceipt.VoucherVatRateMismatch,
                             ErrorMessage = "Sadzba DPH výmenného poukazu sa nezhoduje so sadzbou DPH položiek dokladu !"
                         };
                     }
@@ -453,7 +453,7 @@ namespace PrireTia
                         {
                             return new PrireTiaSendResult
                             {
-                                ErrorCode = 3002,
+                                ErrorCode = (int)PrireTiaErrorCode.SendReceipt.VoucherUnused,
                                 ErrorMessage = "Poukaz so sadzbou DPH nie je možné využiť pre žiadny tovar !"
                             };
                         }
@@ -496,7 +496,7 @@ namespace PrireTia
                 {
                     return new PrireTiaSendResult
                     {
-                        ErrorCode = 3003,
+                        ErrorCode = (int)PrireTiaErrorCode.SendReceipt.EmptyInvoiceNumber,
                         ErrorMessage = "Číslo faktúry musí byť zadané !"
                     };
                 }
@@ -535,14 +535,14 @@ namespace PrireTia
                 // Error type 1002 is handled like success here: the message is stored and logged
                 // as a failed send, so it can later be resent. Any other nonzero error returns
                 // before anything is written to the device.
-                if (response.ErrorType != 0 && response.ErrorType != 1002)
+                if (response.ErrorType != 0 && response.ErrorType != (int)PrireTiaErrorCode.WebClient.Network)
                 {
                     // A service error code other than empty or -1 means the service rejected the
                     // document itself, and it is reported as error 1006 without storing anything.
                     if (response.ResponseMessage != null && !string.IsNullOrEmpty(response.ResponseMessage.getEkasaErrorCode()) && response.ResponseMessage.getEkasaErrorCode() != "-1")
                     {
                         PrireTiaSendResult prireTiaSendResult = new PrireTiaSendResult();
-                        prireTiaSendResult.ErrorCode = 1006;
+                        prireTiaSendResult.ErrorCode = (int)PrireTiaErrorCode.WebClient.FSReturnedError;
                         prireTiaSendResult.ErrorMessage = response.ResponseMessage.getEkasaErrorCode() + " " + response.ResponseMessage.getResponseErrorMessage() + " " + response.ResponseMessage.getText() + " " + string.Join(",", response.ResponseMessage.getValidationErrors().ToArray());
                         return prireTiaSendResult;
                     }
@@ -666,7 +666,7 @@ namespace PrireTia
                         }
                     }
                     retVal.ErrorCode = response.ErrorType;
-                    if (response.ErrorType == 1006 && response.ResponseMessage != null)
+                    if (response.ErrorType == (int)PrireTiaErrorCode.WebClient.FSReturnedError && response.ResponseMessage != null)
                     {
                         retVal.ErrorMessage = response.ResponseMessage.getEkasaErrorCode() + " " + response.ResponseMessage.getResponseErrorMessage() + " " + response.ResponseMessage.getText() + " " + string.Join(",", response.ResponseMessage.getValidationErrors().ToArray());
                     }
@@ -705,7 +705,7 @@ namespace PrireTia
                 // Error 1006 means the service rejected the document, so resending stops and
                 // returns at once without clearing LockCHDU; any other error also stops the loop
                 // but does clear it.
-                if (prireTiaSendResult.ErrorCode == 1006)
+                if (prireTiaSendResult.ErrorCode == (int)PrireTiaErrorCode.WebClient.FSReturnedError)
                 {
                     return list.ToArray();
                 }
@@ -774,7 +774,7 @@ namespace PrireTia
                     return new PrireTiaInitResult
                     {
                         OK = false,
-                        ErrorCode = 108,
+                        ErrorCode = (int)PrireTiaErrorCode.Init.AUNotInitialized,
                         Message = "Neboli inicializované autentifikačne údaje"
                     };
                 }
@@ -802,7 +802,7 @@ namespace PrireTia
                 return new PrireTiaInitResult
                 {
                     OK = false,
-                    ErrorCode = 999,
+                    ErrorCode = (int)PrireTiaErrorCode.Init.CriticalError,
                     Message = ex4.Message
                 };
             }
@@ -846,7 +846,7 @@ namespace PrireTia
                 return new PrireTiaInitResult
                 {
                     OK = false,
-                    ErrorCode = 999,
+                    ErrorCode = (int)PrireTiaErrorCode.Init.CriticalError,
                     Message = ex2.Message
                 };
             }

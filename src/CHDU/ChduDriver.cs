@@ -87,7 +87,7 @@ namespace PrireTia.CHDU
             }
             catch (Exception e)
             {
-                throw new PrireTiaException(4000, String.Format("Nepodarilo sa pripojiť CHDÚ na port {0} \n{1}", _port.PortName, e.Message));
+                throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.ConnectingError, String.Format("Nepodarilo sa pripojiť CHDÚ na port {0} \n{1}", _port.PortName, e.Message));
             }
         }
 
@@ -203,7 +203,7 @@ namespace PrireTia.CHDU
         {
             CHDUState state = new CHDUState();
             if (!IsConnected)
-                throw new PrireTiaException(4001, "Nie je pripojené CHDU");
+                throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.NotConnected, "Nie je pripojené CHDU");
 
             // nacitanie verzie
             state.Version = GetVersion();            
@@ -211,13 +211,13 @@ namespace PrireTia.CHDU
             state.OldestUnsendDate = StoredInfo.OldestFailBlock;
             //kontrolujeme startovaciu sekvenciu
             if (StoredInfo.StartChduID == -1)
-                throw new PrireTiaException(4015, "Nesprávna inicializácia CHDU");
+                throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.BadStartBlock, "Nesprávna inicializácia CHDU");
             //kontrolujeme autentifikacne
             if (StoredInfo.AutentificationID == -1)
-                throw new PrireTiaException(4017, "Nenahrané autentifikačné údaje");
+                throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.MissingAuthData, "Nenahrané autentifikačné údaje");
             //kontrolujeme identifikacne
             if (StoredInfo.IdentificationID == -1)
-                throw new PrireTiaException(4016, "Nenahrané identifikačné údaje");
+                throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.MissingIdentityData, "Nenahrané identifikačné údaje");
             // overime zablokovanost
             CheckLock();
             // overime serove cislo
@@ -227,7 +227,7 @@ namespace PrireTia.CHDU
            
             //skontrolujeme ci je datum vystavenia väčší ako je datum posledného dokladu
             if (((int)checkOptions & 2) > 0 && issueDate  < StoredInfo.LastReceiptDate)
-                throw new PrireTiaException(3000, "Dátum vystavenia dokladu je skorší ako dátum predchádzajúceho.");
+                throw new PrireTiaException((int)PrireTiaErrorCode.SendReceipt.IssueDateMismatch, "Dátum vystavenia dokladu je skorší ako dátum predchádzajúceho.");
 
             // Only a warning: a document more than 96 hours after the last device write is still
             // allowed.
@@ -255,7 +255,7 @@ namespace PrireTia.CHDU
         private void CheckLock()
         {
             if (LockCHDU)
-                throw new PrireTiaException(4013, "CHDU je zablokované");
+                throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.LockCHDU, "CHDU je zablokované");
         }
         
         /// <summary>
@@ -272,7 +272,7 @@ namespace PrireTia.CHDU
 
             if (global::PrireTia.Properties.Settings.Default.CHDUID != GetSerialNumber())
             {
-                throw new PrireTiaException(4012, "Bolo vymenené CHDU, alebo CHDU nekomunikuje správne");
+                throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.ChangedCHDU, "Bolo vymenené CHDU, alebo CHDU nekomunikuje správne");
             }
         }
 
@@ -357,7 +357,7 @@ namespace PrireTia.CHDU
             }
             catch (TimeoutException)
             {
-                throw new PrireTiaException(4004, "ED - Time out dátového bloku");
+                throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.TimeoutDataBlock, "ED - Time out dátového bloku");
             }
 
             return bytes;
@@ -380,15 +380,15 @@ namespace PrireTia.CHDU
 
 
             if (resultBytes.Count < 2)
-                throw new PrireTiaException(4009, "Neprišla odpoveď z CHDÚ");
+                throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.NoResponseData, "Neprišla odpoveď z CHDÚ");
             switch (BConvert.BytesToString(resultBytes.GetRange(0, 2)))
             {
-                case "ET" : throw new PrireTiaException(4003, "ET - Time out príkazu");
-                case "ED" : throw new PrireTiaException(4004, "ED - Time out dátového bloku");
-                case "EB" : throw new PrireTiaException(4005, "EB - Neznámy príkaz, prišiel príkaz, ktorý nie je v zozname povolených príkazov");
-                case "ER" : throw new PrireTiaException(4006, "ER - Parameter mimo povolený rozsah");
-                case "EP" : throw new PrireTiaException(4007, "EP - Nesprávny parameter");
-                case "EC" : throw new PrireTiaException(4008, "EC - CTS error");
+                case "ET" : throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.TimeoutCommand, "ET - Time out príkazu");
+                case "ED" : throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.TimeoutDataBlock, "ED - Time out dátového bloku");
+                case "EB" : throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.BadCommand, "EB - Neznámy príkaz, prišiel príkaz, ktorý nie je v zozname povolených príkazov");
+                case "ER" : throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.ParameterOutOfRange, "ER - Parameter mimo povolený rozsah");
+                case "EP" : throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.InvalidParameter, "EP - Nesprávny parameter");
+                case "EC" : throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.CTS, "EC - CTS error");
             }
             return resultBytes;
            
@@ -424,7 +424,7 @@ namespace PrireTia.CHDU
                 String version = BConvert.BytesToLong(result.GetRange(2, 2)).ToString();
                 return version.Substring(0, 1) + "." + version.Substring(1);
             }
-            throw new PrireTiaException(4011, "Nepodarilo sa načítať verziu CHDU");
+            throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.InvalidExecutionCommand, "Nepodarilo sa načítať verziu CHDU");
         }
 
         /// <summary>
@@ -438,12 +438,12 @@ namespace PrireTia.CHDU
         internal void SetPrinterBaudRate(int baudRate)
         {
             if (baudRate > 999999 || baudRate < 0)
-                throw new PrireTiaException(4007, "Komunikačná rýchlosť tlačiarne je mimo povolený rozsah");
+                throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.InvalidParameter, "Komunikačná rýchlosť tlačiarne je mimo povolený rozsah");
 
             // The rate is sent as six zero-padded digits, so 9600 becomes "S2009600". That is why
             // the range check above stops at 999999.
             if (ExecuteCommand("S2" + baudRate.ToString().PadLeft(6, '0')).Count != 8)
-                throw new PrireTiaException(4011, "Nepodarilo sa nastaviť komunikačnú rýchlosť tlačiarne na hodnotu " + baudRate.ToString());
+                throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.InvalidExecutionCommand, "Nepodarilo sa nastaviť komunikačnú rýchlosť tlačiarne na hodnotu " + baudRate.ToString());
         }
 
         internal void SetPrinterCheckReady(Boolean checkReady)
@@ -451,14 +451,14 @@ namespace PrireTia.CHDU
             // The device flag is inverted: enabling the check sends "VT000000", disabling it sends
             // "VT000001".
             if (ExecuteCommand("VT00000" + (checkReady? "0":"1")).Count != 8)
-                throw new PrireTiaException(4011, "Nepodarilo sa nastaviť kontrolu pripravenosti tlačiarne");
+                throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.InvalidExecutionCommand, "Nepodarilo sa nastaviť kontrolu pripravenosti tlačiarne");
         }
         public bool GetPrinterCheckReady()
         {
             List<Byte> result = ExecuteCommand("TRxxxxxx");
             if (result.Count == 8)
                 return BConvert.BytesToLong(result.GetRange(0, 2)) != 0;
-            throw new PrireTiaException(4011, "Nepodarilo sa zistiť kontrolu pripravenosti tlačiarne");
+            throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.InvalidExecutionCommand, "Nepodarilo sa zistiť kontrolu pripravenosti tlačiarne");
         }
         public String GetSerialNumber()
         {
@@ -467,7 +467,7 @@ namespace PrireTia.CHDU
             // The serial number is the 4-byte number in reply bytes 4..7, written in decimal.
             if (result.Count == 8)
                 return BConvert.BytesToLong(result.GetRange(4, 4)).ToString();
-            throw new PrireTiaException(4011, "Nepodarilo sa načítať sériové číslo CHDU");
+            throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.InvalidExecutionCommand, "Nepodarilo sa načítať sériové číslo CHDU");
         }
 
         /**
@@ -478,7 +478,7 @@ namespace PrireTia.CHDU
             List<Byte> result = ExecuteCommand("TRxxxxxx");
             if (result.Count == 8)
                 return BConvert.BytesToLong(result.GetRange(4, 4));
-            throw new PrireTiaException(4011, "Nepodarilo sa načítať kapacitu CHDU");           
+            throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.InvalidExecutionCommand, "Nepodarilo sa načítať kapacitu CHDU");           
         }
 
 
@@ -769,7 +769,7 @@ namespace PrireTia.CHDU
 
                 if (block.BlockIndex.MessageType != message.StartBlockIndex.MessageType && block.BlockIndex.MessageType != EMessageType.ServiceMessage)
                 {
-                    throw new PrireTiaException(4010, "Správa nie je korektne uložená");
+                    throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.InvalidStoredMessage, "Správa nie je korektne uložená");
                 }
 
                 blockId++;
@@ -828,7 +828,7 @@ namespace PrireTia.CHDU
                 position = FindLastBlock(type, true);
 
             if (position == -1)
-                throw new PrireTiaException(4002, String.Format("Správa {0} nie je zapísaná na CHDÚ", type.ToString()));
+                throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.MissingMessage, String.Format("Správa {0} nie je zapísaná na CHDÚ", type.ToString()));
 
             ChduMessage message = ReadMessage(position);
             if (part == 0)

@@ -52,12 +52,12 @@ namespace PrireTia.Print
             }
             catch (XmlException e)
             {
-                throw new PrireTiaException(2005, "Chybný definičný súbor " + fileName + ": " + e.Message);
+                throw new PrireTiaException((int)PrireTiaErrorCode.PrintEngine.DefinitionFileParseError, "Chybný definičný súbor " + fileName + ": " + e.Message);
             }
             string missing = Header == null ? string.Join(", ", PrintHeader.PovinneHeaderParametre) : Header.Validate();
             if (Footer == null || !string.IsNullOrEmpty(missing))
             {
-                throw new PrireTiaException(2004, "Definičný súbor " + fileName + " nemá povinné parametre hlavičky alebo pätu: " + missing);
+                throw new PrireTiaException((int)PrireTiaErrorCode.PrintEngine.DefinitionParamsRequired, "Definičný súbor " + fileName + " nemá povinné parametre hlavičky alebo pätu: " + missing);
             }
         }
 

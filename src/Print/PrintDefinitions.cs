@@ -32,7 +32,7 @@ namespace PrireTia.Print
                     if (this.ContainsKey(pd.Type)) // Duplikoval sa typ!
                     {
                         string firstFilename = this[pd.Type].FileName;
-                        throw new PrireTiaException(2006, "Duplicitný definičný súbor pre typ " + pd.Type + "(" + upperFilename + " vs " + firstFilename + ")");
+                        throw new PrireTiaException((int)PrireTiaErrorCode.PrintEngine.DuplicateDefinitionFile, "Duplicitný definičný súbor pre typ " + pd.Type + "(" + upperFilename + " vs " + firstFilename + ")");
                     }
 
                     this.Add(pd.Type, pd);
@@ -40,7 +40,7 @@ namespace PrireTia.Print
             }
             if (Settings == null)
             {
-                throw new PrireTiaException(2007, "Chýba definičný súbor print_settings.xml");
+                throw new PrireTiaException((int)PrireTiaErrorCode.PrintEngine.MissingSettingsFile, "Chýba definičný súbor print_settings.xml");
             }
         }
         public string GetTemplateFromResources(string fileName)
@@ -66,7 +66,7 @@ namespace PrireTia.Print
             {
                 return this[unsentType];
             }
-            throw new PrireTiaException(2002, "Neexistuje definícia pre typ " + unsentType);
+            throw new PrireTiaException((int)PrireTiaErrorCode.PrintEngine.DefinitionNotExist, "Neexistuje definícia pre typ " + unsentType);
         }
     }
 }

@@ -193,7 +193,7 @@ namespace PrireTia.Print
 
                 if (!pd.Items.ContainsKey(printItemType))
                 {
-                    throw new PrireTiaException(2003, "Neexistuje tlačová definícia riadku typu " + printItemType);
+                    throw new PrireTiaException((int)PrireTiaErrorCode.PrintEngine.ItemDefinitionNotExists, "Neexistuje tlačová definícia riadku typu " + printItemType);
                 }
                 sb.Append(pd.Items[printItemType].GetContent(pd, dataMessage, dataMessage.items[i], id, printSettings, kopia, jeNeplatnyDoklad));
                 // Na konci kazdej tretej polozky vloz "---NEPLATNÝ DOKLAD---"

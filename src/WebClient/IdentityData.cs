@@ -240,7 +240,7 @@ namespace PrireTia.WebClient
             // code 1000.
             if (string.IsNullOrEmpty(dic) || string.IsNullOrEmpty(cashRegisterCode))
             {
-                throw new PrireTiaException(1000,
+                throw new PrireTiaException((int)PrireTiaErrorCode.WebClient.InputParseError,
                                     "Nesprávne nainicializované Identity data");
             }
         }

@@ -131,7 +131,7 @@ namespace PrireTia.WebClient
                 }
                 catch (Exception)
                 {
-                    throw new PrireTiaException(1000, "Nesprávny tvar súboru s autentifikačnými údajmi alebo nesprávne heslo/DPK.");
+                    throw new PrireTiaException((int)PrireTiaErrorCode.WebClient.InputParseError, "Nesprávny tvar súboru s autentifikačnými údajmi alebo nesprávne heslo/DPK.");
                 }
             }
             return keyStore;

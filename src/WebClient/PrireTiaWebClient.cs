@@ -79,7 +79,7 @@ namespace PrireTia.WebClient
                 {
                     // 1002 is the general network error; it becomes 1006 when the server answers
                     // 400 Bad Request.
-                    ekasaresponse.ErrorType = 1002;
+                    ekasaresponse.ErrorType = (int)PrireTiaErrorCode.WebClient.Network;
                     ekasaresponse.Message = webex.Message;
                     WebException webx = (WebException)webex;
                     if (webx.Status == System.Net.WebExceptionStatus.ProtocolError)
@@ -89,7 +89,7 @@ namespace PrireTia.WebClient
                         {
                             if (webResp.StatusCode == System.Net.HttpStatusCode.BadRequest)
                             {
-                                ekasaresponse.ErrorType = 1006;
+                                ekasaresponse.ErrorType = (int)PrireTiaErrorCode.WebClient.FSReturnedError;
                             }
                             // StateCode holds the HTTP status as a negative number, so -400 means
                             // Bad Request, while 0 means success.
@@ -164,7 +164,7 @@ namespace PrireTia.WebClient
                 }
                 else
                 {
-                    webClientResponse.ErrorType = 1005;
+                    webClientResponse.ErrorType = (int)PrireTiaErrorCode.WebClient.Other;
                     webClientResponse.Message = ex.Message;
                 }
                 return webClientResponse;

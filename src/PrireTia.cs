@@ -615,7 +615,7 @@ namespace PrireTia
                         }
                         // Printing happens only for first sends; a successful retry does not
                         // reprint the document.
-                        if (receiptData.Print != 0)
+                        if (receiptData.Print != PrireTiaPrintOptions.No)
                         {
                             PrireTiaPrintResult prireTiaPrintResult = printReceipt(dataMessage, storedData.MessageStamp, retry, receiptData.Print == PrireTiaPrintOptions.ToPrinter);
                             if (prireTiaPrintResult != null)
@@ -656,7 +656,7 @@ namespace PrireTia
                         {
                             ChduDriver.WriteMessage(EMessageType.LoginDocumentFail, requestMessage, responseMessage, printParams, storedData.MessageStamp, false);
                         }
-                        if (receiptData.Print != 0)
+                        if (receiptData.Print != PrireTiaPrintOptions.No)
                         {
                             PrireTiaPrintResult prireTiaPrintResult2 = printReceipt(dataMessage, storedData.MessageStamp, retry, receiptData.Print == PrireTiaPrintOptions.ToPrinter);
                             if (prireTiaPrintResult2 != null)

@@ -124,9 +124,9 @@ namespace PrireTia.CHDU
                         if (lastMessage.StartBlockIndex.MessageType == EMessageType.ServiceMessage)
                         {
                             ServiceMessage service = BConvert.GetObject(lastMessage.RequestData, typeof(ServiceMessage)) as ServiceMessage;
-                            // A service message with ID 2 as the newest message marks the device
+                            // A LockChdu service message as the newest message marks the device
                             // as locked. CheckLock below then makes StartDevice throw.
-                            if (service != null && service.ID == 2)
+                            if (service != null && service.ID == (int)EServiceMessage.LockChdu)
                                 LockCHDU = true;
                         }
                      
@@ -226,7 +226,7 @@ namespace PrireTia.CHDU
             CheckLastBlock();
            
             //skontrolujeme ci je datum vystavenia väčší ako je datum posledného dokladu
-            if (((int)checkOptions & 2) > 0 && issueDate  < StoredInfo.LastReceiptDate)
+            if ((checkOptions & CHDUCheckOptions.ReceiptData) > 0 && issueDate  < StoredInfo.LastReceiptDate)
                 throw new PrireTiaException((int)PrireTiaErrorCode.SendReceipt.IssueDateMismatch, "Dátum vystavenia dokladu je skorší ako dátum predchádzajúceho.");
 
             // Only a warning: a document more than 96 hours after the last device write is still
@@ -814,7 +814,7 @@ namespace PrireTia.CHDU
         /// <summary>
         /// Authentication and identification data use the positions kept in StoredInfo. Other
         /// types, or a -1 position, fall back to a backward search, and 4002 is thrown when none is
-        /// found. Part value 0 means the request. Any part not listed returns null.
+        /// found. Any part not listed returns null.
         /// </summary>
         public String ReadMessage(EMessageType type, EMessagePart part)
         {
@@ -831,7 +831,7 @@ namespace PrireTia.CHDU
                 throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.MissingMessage, String.Format("Správa {0} nie je zapísaná na CHDÚ", type.ToString()));
 
             ChduMessage message = ReadMessage(position);
-            if (part == 0)
+            if (part == EMessagePart.Request)
                 return message.Request;
             else if (part == EMessagePart.Response)
                 return message.Response;
@@ -866,7 +866,7 @@ namespace PrireTia.CHDU
                 return null;
 
             ChduMessage message = ReadMessage(position);
-            if (part == 0)
+            if (part == EMessagePart.Request)
                 return message.RequestData.ToArray();
             else if (part == EMessagePart.Response)
                 return message.ResponseData.ToArray();
@@ -1243,7 +1243,7 @@ namespace PrireTia.CHDU
                         {
                             CurrentBlockIndex = actind;
                             ChduBlockData data = ReadBlock(actind);
-                            if (mode == EChduSaveOptionsMode.Binary || mode == EChduSaveOptionsMode.Decimal || mode == 0)
+                            if (mode == EChduSaveOptionsMode.Binary || mode == EChduSaveOptionsMode.Decimal || mode == EChduSaveOptionsMode.Hex)
                             {
                                 sw.Write(actind.ToString());
                                 sw.Write(separator);

@@ -56,8 +56,8 @@ namespace PrireTia.Print
                                     switch (xr.Name)
                                     {
                                         case "br":
-                                            ms.WriteByte(13);
-                                            ms.WriteByte(10);
+                                            ms.WriteByte(CR);
+                                            ms.WriteByte(LF);
                                             break;
                                         case "img":
                                             var width = xr.GetAttribute("width");
@@ -93,7 +93,7 @@ namespace PrireTia.Print
                                         case "esc":
                                             var hexval = xr.GetAttribute("val");
                                             if (string.IsNullOrEmpty(hexval)) break;
-                                            ms.WriteByte(27);
+                                            ms.WriteByte(ESC);
                                             var rData = stringToByteArrayFastest(hexval);
                                             ms.Write(rData, 0, rData.Length);
                                             break;

@@ -136,10 +136,10 @@ namespace PrireTia.WebClient
                     throw new Exception("PrireTiaWebClientSendMode not set");
                 }
 
-                string url = "https://ekasa.financnasprava.sk/mdu/soap/services/v2";
+                string url = MessageConstants.EKASA_URL;
                 if (mode == PrireTiaWebClientSendMode.Test)
                 {
-                    url = "https://iekasa.financnasprava.sk/mdu/soap/services/v2";
+                    url = MessageConstants.EKASA_URL_TEST;
                 }
                 if (!String.IsNullOrEmpty(PrireTia.Settings.FsServiceUrl))
                 {

@@ -227,10 +227,10 @@ namespace PrireTia
                 WebClient = new PrireTiaWebClient(KeyStore);
                 initResult.OK = true;
             }
-            catch (PrireTiaException etc)
+            catch (PrireTiaException ex)
             {
-                initResult.ErrorCode = etc.ErrorCode;
-                initResult.Message = etc.Message;
+                initResult.ErrorCode = ex.ErrorCode;
+                initResult.Message = ex.Message;
                 initResult.OK = false;
                 return initResult;
             }
@@ -351,9 +351,9 @@ namespace PrireTia
             StringBuilder stringBuilder = new StringBuilder();
             PrintGenerator.GenerateHTMLHeader(stringBuilder, definition, PrintGenerator.Definitions.Settings);
             stringBuilder.AppendLine(PrintGenerator.GenerateHTML(definition, PrintGenerator.Definitions.Settings, new global::PrireTia.WebClient.DataMessage(true), IdentityData, false, false));
-            foreach (global::PrireTia.WebClient.DataMessage dataMessages2 in dataMessages)
+            foreach (global::PrireTia.WebClient.DataMessage dataMessage in dataMessages)
             {
-                stringBuilder.AppendLine(PrintGenerator.GenerateHTML(PrintGenerator.Definitions.GetUnsentDefinition(dataMessages2.receiptType), PrintGenerator.Definitions.Settings, dataMessages2, IdentityData, false, false));
+                stringBuilder.AppendLine(PrintGenerator.GenerateHTML(PrintGenerator.Definitions.GetUnsentDefinition(dataMessage.receiptType), PrintGenerator.Definitions.Settings, dataMessage, IdentityData, false, false));
             }
             PrintGenerator.GenerateHTMLFooter(stringBuilder);
             byte[] data = Html2Printer.GeneratePrintOutput(stringBuilder.ToString(), PrintGenerator.Definitions.Settings);
@@ -394,11 +394,11 @@ namespace PrireTia
                 DataMessage dataMessage = new DataMessage(receiptData.DataXml);
                 Dictionary<double, double> vouchersVatRate = new Dictionary<double, double>();
                 Dictionary<double, double> invoicesVatRate = new Dictionary<double, double>();
-                foreach (ReceiptItem current in dataMessage.getItems())
+                foreach (ReceiptItem item in dataMessage.getItems())
                 {
-                    if (current.getItemType().Equals("VP"))
+                    if (item.getItemType().Equals("VP"))
                     {
-                        if (string.IsNullOrEmpty(current.getVoucherNumber()))
+                        if (string.IsNullOrEmpty(item.getVoucherNumber()))
                         {
                             return new PrireTiaSendResult
                             {
@@ -406,28 +406,28 @@ namespace PrireTia
                                 ErrorMessage = "Číslo poukazu musí byť zadané !"
                             };
                         }
-                        double num = double.Parse(current.getVatRate(), formatProvider);
-                        double num2 = double.Parse(current.getPrice(), formatProvider);
-                        if (vouchersVatRate.ContainsKey(num))
+                        double vatRate = double.Parse(item.getVatRate(), formatProvider);
+                        double price = double.Parse(item.getPrice(), formatProvider);
+                        if (vouchersVatRate.ContainsKey(vatRate))
                         {
-                            vouchersVatRate[num] += num2;
+                            vouchersVatRate[vatRate] += price;
                         }
                         else
                         {
-                            vouchersVatRate.Add(num, num2);
+                            vouchersVatRate.Add(vatRate, price);
                         }
                     }
                     else
                     {
-                        double num3 = double.Parse(current.getVatRate(), formatProvider);
-                        double num4 = double.Parse(current.getPrice(), formatProvider);
-                        if (invoicesVatRate.ContainsKey(num3))
+                        double vatRate = double.Parse(item.getVatRate(), formatProvider);
+                        double price = double.Parse(item.getPrice(), formatProvider);
+                        if (invoicesVatRate.ContainsKey(vatRate))
                         {
-                            invoicesVatRate[num3] += num4;
+                            invoicesVatRate[vatRate] += price;
                         }
                         else
                         {
-                            invoicesVatRate.Add(num3, num4);
+                            invoicesVatRate.Add(vatRate, price);
                         }
                     }
                 }
@@ -658,10 +658,10 @@ namespace PrireTia
                         }
                         if (receiptData.Print != PrireTiaPrintOptions.No)
                         {
-                            PrireTiaPrintResult prireTiaPrintResult2 = printReceipt(dataMessage, storedData.MessageStamp, retry, receiptData.Print == PrireTiaPrintOptions.ToPrinter);
-                            if (prireTiaPrintResult2 != null)
+                            PrireTiaPrintResult prireTiaPrintResult = printReceipt(dataMessage, storedData.MessageStamp, retry, receiptData.Print == PrireTiaPrintOptions.ToPrinter);
+                            if (prireTiaPrintResult != null)
                             {
-                                retVal.HTML = prireTiaPrintResult2.HTML;
+                                retVal.HTML = prireTiaPrintResult.HTML;
                             }
                         }
                     }
@@ -788,22 +788,22 @@ namespace PrireTia
                     Message = ex.Message
                 };
             }
-            catch (PrireTiaException ex3)
+            catch (PrireTiaException ex)
             {
                 return new PrireTiaInitResult
                 {
                     OK = false,
-                    ErrorCode = ex3.ErrorCode,
-                    Message = ex3.Message
+                    ErrorCode = ex.ErrorCode,
+                    Message = ex.Message
                 };
             }
-            catch (Exception ex4)
+            catch (Exception ex)
             {
                 return new PrireTiaInitResult
                 {
                     OK = false,
                     ErrorCode = (int)PrireTiaErrorCode.Init.CriticalError,
-                    Message = ex4.Message
+                    Message = ex.Message
                 };
             }
             return this.initResult;
@@ -841,13 +841,13 @@ namespace PrireTia
                     Message = ex.Message
                 };
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 return new PrireTiaInitResult
                 {
                     OK = false,
                     ErrorCode = (int)PrireTiaErrorCode.Init.CriticalError,
-                    Message = ex2.Message
+                    Message = ex.Message
                 };
             }
             return this.initResult;

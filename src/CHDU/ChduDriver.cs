@@ -100,16 +100,16 @@ namespace PrireTia.CHDU
             try
             {
                 StoredInfo = new ChduInfo();
-                long lasBlockIndex = GetUsedBlockCount() - 1;
+                long lastBlockIndex = GetUsedBlockCount() - 1;
 
-                if (lasBlockIndex >= 0)
+                if (lastBlockIndex >= 0)
                 {
                     ChduMessage lastMessage = null;
-                    ChduBlockIndex blockIndex = ReadBlockIndex(lasBlockIndex);
+                    ChduBlockIndex blockIndex = ReadBlockIndex(lastBlockIndex);
                     if (!blockIndex.IsStampMessage) //prerusenie stavu
                     {
                         // nacitanie posledneho stamp bloku
-                        MessageStamp stamp = ReadLastStampBlock(lasBlockIndex - 1);
+                        MessageStamp stamp = ReadLastStampBlock(lastBlockIndex - 1);
                         if (stamp != null)
                             LoadStoredInfo(stamp);
                         ServiceMessage mess = new ServiceMessage(EServiceMessage.FailBlock, String.Empty);
@@ -120,7 +120,7 @@ namespace PrireTia.CHDU
                     }
                     else //v poriadku
                     {
-                        lastMessage = ReadMessage(lasBlockIndex);
+                        lastMessage = ReadMessage(lastBlockIndex);
                         if (lastMessage.StartBlockIndex.MessageType == EMessageType.ServiceMessage)
                         {
                             ServiceMessage service = BConvert.GetObject(lastMessage.RequestData, typeof(ServiceMessage)) as ServiceMessage;

@@ -509,8 +509,8 @@ namespace PrireTia.WebClient
             {
                 // Takes the digits at fixed positions of createDate, so it needs the form
                 // yyyy-MM-ddTHH:mm:ss. Example: 2020-01-02T03:04:05 gives 200102030405.
-                String pkp1 = createDate.Substring(2, 2) + createDate.Substring(5, 2) + createDate.Substring(8, 2) + createDate.Substring(11, 2) + createDate.Substring(14, 2) + createDate.Substring(17, 2);
-                qrString = okp + ":" + cashRegisterCode + ":" + pkp1 + ":" + receiptNumber + ":" + amount;
+                String createDateDigits = createDate.Substring(2, 2) + createDate.Substring(5, 2) + createDate.Substring(8, 2) + createDate.Substring(11, 2) + createDate.Substring(14, 2) + createDate.Substring(17, 2);
+                qrString = okp + ":" + cashRegisterCode + ":" + createDateDigits + ":" + receiptNumber + ":" + amount;
             }
 
             return qrString;

@@ -158,9 +158,9 @@ namespace PrireTia.WebClient
             {
                 if (ex is PrireTiaWebClientException)
                 {
-                    PrireTiaWebClientException eosex = (PrireTiaWebClientException) ex;
-                    webClientResponse.ErrorType = eosex.ErrorType;
-                    webClientResponse.Message = eosex.Message;
+                    PrireTiaWebClientException webClientException = (PrireTiaWebClientException) ex;
+                    webClientResponse.ErrorType = webClientException.ErrorType;
+                    webClientResponse.Message = webClientException.Message;
                 }
                 else
                 {

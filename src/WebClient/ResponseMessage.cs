@@ -110,9 +110,9 @@ namespace PrireTia.WebClient
 					}
 				}
 			}
-			catch (Exception t)
+			catch (Exception e)
 			{
-				throw new PrireTiaWebClientException(PrireTiaErrorCode.WebClient.OutputParseError, t.Message, t, xml);
+				throw new PrireTiaWebClientException(PrireTiaErrorCode.WebClient.OutputParseError, e.Message, e, xml);
 			}
 		}
 

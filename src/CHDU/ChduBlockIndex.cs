@@ -42,7 +42,7 @@ namespace PrireTia.CHDU
 
         public Int64 Value
         {
-            get { return (Int64)_blockIndex; }
+            get { return _blockIndex; }
         }
 
         public byte[] Bytes

@@ -375,8 +375,7 @@ namespace PrireTia.CHDU
             Byte[] bb = commandBytes.ToArray();
             _port.Write(bb, 0, bb.Length);
 
-            List<Byte> resultBytes = new List<Byte>();
-            resultBytes = ReadData(BConvert.BytesToString(commandBytes.GetRange(0,2)) == "RD"? true : false);
+            List<Byte> resultBytes = ReadData(BConvert.BytesToString(commandBytes.GetRange(0,2)) == "RD");
 
 
             if (resultBytes.Count < 2)
@@ -497,7 +496,7 @@ namespace PrireTia.CHDU
             while (block > 0)
             {
                 ChduBlockIndex blockIndex = ReadBlockIndex(block);
-                if (typesBlock.ToArray().Contains(blockIndex.MessageType))
+                if (typesBlock.Contains(blockIndex.MessageType))
                 {
                     if (blockIndex.IsStartMessage)
                         return block;
@@ -911,9 +910,8 @@ namespace PrireTia.CHDU
                         {
                             return BConvert.GetObject(data.Data.ToList(), typeof(MessageStamp)) as MessageStamp;
                         }
-                        catch (Exception e)
+                        catch (Exception)
                         {
-                            String a = e.Message;
                         }
                     }
                     startIndex--;
@@ -941,7 +939,6 @@ namespace PrireTia.CHDU
 
             int i = 0;
             int start = 0;
-            int stop = 0;
             // Vypocet poctu blokov potrebnych na zapis
             while (i <= data.Count / BlockSize)
             {
@@ -1149,7 +1146,7 @@ namespace PrireTia.CHDU
 
         public void PrintMessage(EMessageType type, String text, MessageStamp stamp)
         {
-            WriteMessage(type, text, (String)null, (String)null, stamp, true);
+            WriteMessage(type, text, null, null, stamp, true);
         }
 
         #endregion Write data

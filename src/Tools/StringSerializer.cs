@@ -46,11 +46,6 @@ namespace PrireTia.Tools
                     serializer.Serialize(xml, o);
                 }
             }
-            catch (Exception)
-            {
-                // A failure reaches the caller, so no error text is taken for XML.
-                throw;
-            }
             finally
             {
                 // Close flushes the writer into the builder; reading the builder before this would

@@ -556,7 +556,7 @@ namespace PrireTia.WebClient
             double zakladDaneA = priceA - dphA;
             double zakladDaneB = priceB - dphB;
             // The tax-free amount is not recalculated.
-            amount = formatDouble(sumPrice); ;
+            amount = formatDouble(sumPrice);
             basicVatAmount = formatDouble(dphA);
             reducedVatAmount = formatDouble(dphB);
             taxBaseBasic = formatDouble(zakladDaneA);

@@ -27,7 +27,6 @@ namespace PrireTia.WebClient
 		public String createXml(DataMessage msg)
 		{
             this.checkValues(msg);
-			bool SpravaHlaseniaPolohy = msg.SpravaHlaseniaPolohy;
 			msg.swId = "YOUR_SOFTWARE_ID";
 			msg.uuid = Guid.NewGuid().ToString();
 			idBody = "id-" + Guid.NewGuid().ToString();
@@ -36,9 +35,8 @@ namespace PrireTia.WebClient
 			idSec = "STR-" + Guid.NewGuid().ToString();
 			idKey = "KI-" + Guid.NewGuid().ToString();
 
-			DateTime d = DateTime.Now;
-			msg.requestDate = MessageUtils.getDatetimeAsNormalizedString(d);
-			if (SpravaHlaseniaPolohy)
+			msg.requestDate = MessageUtils.getDatetimeAsNormalizedString(DateTime.Now);
+			if (msg.SpravaHlaseniaPolohy)
 			{
 				body = createBodyLocation(msg);
 
@@ -51,8 +49,7 @@ namespace PrireTia.WebClient
 
 			String header = createHeader(body);
 
-			String result = "<soapenv:Envelope xmlns:soapenv=\"http://www.w3.org/2003/05/soap-envelope\">\n" + header + "\n" + body + "\n</soapenv:Envelope>";
-			return result;
+			return "<soapenv:Envelope xmlns:soapenv=\"http://www.w3.org/2003/05/soap-envelope\">\n" + header + "\n" + body + "\n</soapenv:Envelope>";
 		}
 
 		public String getBody()

@@ -17,8 +17,7 @@ namespace PrireTia.WebClient
 		}
 		public static String getDatetimeAsNormalizedString()
 		{
-			DateTime d = DateTime.Now;
-			return getDatetimeAsNormalizedString(d);
+			return getDatetimeAsNormalizedString(DateTime.Now);
 		}
 		public static long getNormalizedDatetimeAsLong(String dttm)
 		{
@@ -35,8 +34,7 @@ namespace PrireTia.WebClient
 
 		public static String getDatetimeAsString()
 		{
-			DateTime d = DateTime.Now;
-			return getDatetimeAsString(d);
+			return getDatetimeAsString(DateTime.Now);
 
 		}
 	}

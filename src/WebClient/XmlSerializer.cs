@@ -87,7 +87,7 @@ namespace PrireTia.WebClient
         {
             try
             {
-            var doc = XDocument.Parse(xml);
+            XDocument.Parse(xml);
             return true;
         }
             catch(Exception) //any error indicates unbalanced tags or XML syntax errors
